@@ -9,7 +9,7 @@ class Program
 {
     static void Main()
     {
-        var engine = new HookingEngine(typeof(DHookEvents), typeof(DHooksEvents), typeof(DObjLoaderEvents));
+        var engine = new HookingEngine(typeof(DHookEvents), typeof(DHooksEvents), typeof(DObjLoaderEvents), typeof(DComputerProcessesEvents));
         var process = new EngineObject("notepad.exe");
         var hookObject = new EngineObject("CreateFileW hook");
         var callInfo = new EngineObject("CreateFileW call");
@@ -31,6 +31,11 @@ class Program
         loader.OnObjectError += (id, hr) => Console.WriteLine("loader: object {0} failed with 0x{1:X8}", id, hr);
         loader.OnObjectTerminated += id => Console.WriteLine("loader: object {0} terminated", id);
 
+        var processes = engine.Bind<DComputerProcessesEvents_Event>();
+        processes.OnProcessStarted += (type, proc) => Console.WriteLine("processes: {0} started, reported by {1}", proc, type);
+        processes.OnProcessTerminated += (type, proc) => Console.WriteLine("processes: {0} terminated, reported by {1}", proc, type);
+        processes.OnProcessMonitorMatch += (proc, moduleName, ci) => Console.WriteLine("processes: {0} matched {1} with {2}", proc, moduleName, ci);
+
         engine.Raise<DHookEvents>(sink => sink.OnStateChanged(process, (HookState)1, (HookState)0));
         engine.Raise<DHookEvents>(sink => sink.OnFunctionCalled(process, callInfo, remoteCall));
         engine.Raise<DHookEvents>(sink => sink.OnRemove());
@@ -41,6 +46,10 @@ class Program
         engine.Raise<DObjLoaderEvents>(sink => sink.OnObjectError(8, unchecked((int)0x80070005)));
         engine.Raise<DObjLoaderEvents>(sink => sink.OnObjectTerminated(7));
 
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessStarted((ReportMethod)1, process));
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessMonitorMatch(process, "kernel32.dll", callInfo));
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessTerminated((ReportMethod)2, process));
+
         hook.OnRemove -= onRemove;
         Console.WriteLine("after removing the hook's OnRemove handler, {0} sinks; raising it again:", engine.SinkCount);
         engine.Raise<DHookEvents>(sink => sink.OnRemove());
@@ -48,6 +57,7 @@ class Program
         ((IDisposable)hook).Dispose();
         ((IDisposable)hooks).Dispose();
         ((IDisposable)loader).Dispose();
+        ((IDisposable)processes).Dispose();
         Console.WriteLine("after Dispose the engine holds {0} sinks", engine.SinkCount);
     }
 }

@@ -919,4 +919,224 @@ namespace Deviare
             this.m_OnProcessMonitorMatchDelegate = null;
         }
     }
+        
+    internal sealed partial class DComputerProcessesEvents_EventProvider : DComputerProcessesEvents_Event, System.IDisposable
+    {
+        private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
+        
+        /// <summary>
+        /// Lazy connection point lookup. It runs under the lock whenever no connection point is
+        /// held, including after the last handler was removed.
+        /// </summary>
+        private void Init()
+        {
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
+            // Must be the IID of the interface that DComputerProcessesEvents_SinkHelper
+            // implements. It differs from the other providers' only in the last byte.
+            System.Guid g = new System.Guid(new byte[] {
+                        245,
+                        49,
+                        31,
+                        253,
+                        58,
+                        17,
+                        50,
+                        72,
+                        145,
+                        2,
+                        0,
+                        0,
+                        0,
+                        0,
+                        0,
+                        27});
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
+            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_aEventSinkHelpers = new System.Collections.ArrayList();
+        }
+
+        /// <summary>
+        /// Each add advises a fresh helper, so adding the same handler twice means two callbacks
+        /// per notification.
+        /// </summary>
+        public event Deviare.DComputerProcessesEvents_OnProcessStartedEventHandler OnProcessStarted
+        {
+            add
+            {
+                lock (this)
+                {
+                    if ((this.m_ConnectionPoint == null))
+                    {
+                        this.Init();
+                    }
+                    Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
+                    int cookie = 0;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
+                    sinkHelper.m_dwCookie = cookie;
+                    sinkHelper.m_OnProcessStartedDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    // Null before any add or after the last remove. Removing then does nothing.
+                    if ((this.m_aEventSinkHelpers != null))
+                    {
+                        // Read before RemoveAt: len <= 1 means the removed helper was the last
+                        // one.
+                        int len = this.m_aEventSinkHelpers.Count;
+                        int i = 0;
+                        for (; (i < len); i++)
+                        {
+                            Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = ((Deviare.DComputerProcessesEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
+                            // Matches by Delegate.Equals, and only the first match is removed per
+                            // call.
+                            if (((sinkHelper.m_OnProcessStartedDelegate != null) 
+                                        && (((System.Delegate)(sinkHelper.m_OnProcessStartedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                            {
+                                this.m_aEventSinkHelpers.RemoveAt(i);
+                                this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                                if ((len <= 1))
+                                {
+                                    // Releases the connection point once no helpers remain. The
+                                    // next add repeats Init.
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                    this.m_ConnectionPoint = null;
+                                    this.m_aEventSinkHelpers = null;
+                                }
+                                return;
+                            }
+                        }
+                    }
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same scheme as OnProcessStarted, keyed on the OnProcessTerminated delegate.
+        /// </summary>
+        public event Deviare.DComputerProcessesEvents_OnProcessTerminatedEventHandler OnProcessTerminated
+        {
+            add
+            {
+                lock (this)
+                {
+                    if ((this.m_ConnectionPoint == null))
+                    {
+                        this.Init();
+                    }
+                    Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
+                    int cookie = 0;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
+                    sinkHelper.m_dwCookie = cookie;
+                    sinkHelper.m_OnProcessTerminatedDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    if ((this.m_aEventSinkHelpers != null))
+                    {
+                        int len = this.m_aEventSinkHelpers.Count;
+                        int i = 0;
+                        for (; (i < len); i++)
+                        {
+                            Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = ((Deviare.DComputerProcessesEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
+                            if (((sinkHelper.m_OnProcessTerminatedDelegate != null) 
+                                        && (((System.Delegate)(sinkHelper.m_OnProcessTerminatedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                            {
+                                this.m_aEventSinkHelpers.RemoveAt(i);
+                                this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                                if ((len <= 1))
+                                {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                    this.m_ConnectionPoint = null;
+                                    this.m_aEventSinkHelpers = null;
+                                }
+                                return;
+                            }
+                        }
+                    }
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same scheme as OnProcessStarted, keyed on the OnProcessMonitorMatch delegate.
+        /// </summary>
+        public event Deviare.DComputerProcessesEvents_OnProcessMonitorMatchEventHandler OnProcessMonitorMatch
+        {
+            add
+            {
+                lock (this)
+                {
+                    if ((this.m_ConnectionPoint == null))
+                    {
+                        this.Init();
+                    }
+                    Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
+                    int cookie = 0;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
+                    sinkHelper.m_dwCookie = cookie;
+                    sinkHelper.m_OnProcessMonitorMatchDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sinkHelper);
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    if ((this.m_aEventSinkHelpers != null))
+                    {
+                        int len = this.m_aEventSinkHelpers.Count;
+                        int i = 0;
+                        for (; (i < len); i++)
+                        {
+                            Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = ((Deviare.DComputerProcessesEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
+                            if (((sinkHelper.m_OnProcessMonitorMatchDelegate != null) 
+                                        && (((System.Delegate)(sinkHelper.m_OnProcessMonitorMatchDelegate)).Equals(((System.Delegate)(value))) == true)))
+                            {
+                                this.m_aEventSinkHelpers.RemoveAt(i);
+                                this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                                if ((len <= 1))
+                                {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                                    this.m_ConnectionPoint = null;
+                                    this.m_aEventSinkHelpers = null;
+                                }
+                                return;
+                            }
+                        }
+                    }
+                    return;
+                }
+            }
+        }
+        
+        /// <summary>
+        /// Throws InvalidCastException at construction if container lacks
+        /// IConnectionPointContainer.
+        /// </summary>
+        public DComputerProcessesEvents_EventProvider(object container)
+        {
+            this.m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(container));
+        }
+        
+        /// <summary>
+        /// Runs the Finalize cleanup, then suppresses the GC finalizer so it does not run twice.
+        /// </summary>
+        public void Dispose()
+        {
+            this.Finalize();
+            System.GC.SuppressFinalize(this);
+        }
+    }
 }

@@ -42,7 +42,8 @@ namespace Deviare
     }
 
     /// <summary>
-    /// Outgoing interface of the computer's process monitor.
+    /// Outgoing interface of the computer's process monitor. The IID is the one
+    /// DComputerProcessesEvents_EventProvider.Init asks for.
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("FD1F31F5-113A-4832-9102-00000000001B")]
     public interface DComputerProcessesEvents
@@ -86,6 +87,16 @@ namespace Deviare
         event DObjLoaderEvents_OnObjectErrorEventHandler OnObjectError;
 
         event DObjLoaderEvents_OnObjectTerminatedEventHandler OnObjectTerminated;
+    }
+
+    [System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(DComputerProcessesEvents), typeof(DComputerProcessesEvents_EventProvider))]
+    public interface DComputerProcessesEvents_Event
+    {
+        event DComputerProcessesEvents_OnProcessStartedEventHandler OnProcessStarted;
+
+        event DComputerProcessesEvents_OnProcessTerminatedEventHandler OnProcessTerminated;
+
+        event DComputerProcessesEvents_OnProcessMonitorMatchEventHandler OnProcessMonitorMatch;
     }
 
     public delegate void DHookEvents_OnStateChangedEventHandler(DeviareTools.IProcess proc, DeviareCommonLib.HookState newState, DeviareCommonLib.HookState oldState);

@@ -83,6 +83,23 @@ public class EventProviderTests
     }
 
     [Fact]
+    public void ProcessEventsPassTheReportMethodProcessModuleNameAndCallInfoThrough()
+    {
+        var engine = new HookingEngine(typeof(DComputerProcessesEvents));
+        var events = engine.Bind<DComputerProcessesEvents_Event>();
+        var received = new List<object[]>();
+        events.OnProcessStarted += (type, proc) => received.Add(new object[] { "started", type, proc });
+        events.OnProcessTerminated += (type, proc) => received.Add(new object[] { "terminated", type, proc });
+        events.OnProcessMonitorMatch += (proc, moduleName, ci) => received.Add(new object[] { proc, moduleName, ci });
+
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessStarted((ReportMethod)1, Process));
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessTerminated((ReportMethod)2, Process));
+        engine.Raise<DComputerProcessesEvents>(sink => sink.OnProcessMonitorMatch(Process, "kernel32.dll", CallInfo));
+
+        Assert.Equal(new[] { new object[] { "started", (ReportMethod)1, Process }, new object[] { "terminated", (ReportMethod)2, Process }, new object[] { Process, "kernel32.dll", CallInfo } }, received);
+    }
+
+    [Fact]
     public void DisposeUnadvisesEveryHelperAndReleasesTheConnectionPoint()
     {
         var engine = new HookingEngine(typeof(DHookEvents));
