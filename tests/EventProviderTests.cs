@@ -176,7 +176,7 @@ public class EventProviderTests
     {
         var binding = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(typeof(DHookEvents_Event), typeof(ComEventInterfaceAttribute));
 
-        var error = Assert.ThrowsAny<Exception>(() => Activator.CreateInstance(binding.EventProvider, new object()));
+        var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => Activator.CreateInstance(binding.EventProvider, new object()));
 
         Assert.IsType<InvalidCastException>(error.InnerException);
     }
