@@ -10,6 +10,8 @@ namespace Stubs
 
     public sealed class HookingEngine : IConnectionPointContainer
     {
+        private const int CONNECT_E_NOCONNECTION = unchecked((int)0x80040200);
+
         private readonly Dictionary<Guid, ConnectionPoint> points = new Dictionary<Guid, ConnectionPoint>();
 
         public HookingEngine(params Type[] sinkInterfaces)
@@ -69,7 +71,7 @@ namespace Stubs
             ConnectionPoint point;
             if (!this.points.TryGetValue(riid, out point))
             {
-                throw new COMException("No such connection point.", unchecked((int)0x80040200));
+                throw new COMException("No such connection point.", CONNECT_E_NOCONNECTION);
             }
             ppCP = (IConnectionPoint)Marshal.GetObjectForIUnknown(point.Native);
         }
@@ -83,7 +85,6 @@ namespace Stubs
             private const int S_OK = 0;
             private const int E_NOINTERFACE = unchecked((int)0x80004002);
             private const int E_NOTIMPL = unchecked((int)0x80004001);
-            private const int CONNECT_E_NOCONNECTION = unchecked((int)0x80040200);
             private static readonly Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
             private static readonly Guid IID_IConnectionPoint = typeof(IConnectionPoint).GUID;
 
@@ -171,10 +172,7 @@ namespace Stubs
             }
         }
     }
-}
 
-namespace Stubs
-{
     /// <summary>
     /// Stand-in for the engine's objects that the events pass through: a hook, a process, a
     /// call's details and a remote call, told apart by name.
