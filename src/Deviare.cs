@@ -111,7 +111,7 @@ namespace Deviare
                         0,
                         23});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_ConnectionPoint = pCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
@@ -160,7 +160,7 @@ namespace Deviare
                             // call removes only the first matching helper; if a handler was added
                             // twice, the earliest connection goes first.
                             if (((sinkHelper.m_OnStateChangedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnStateChangedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnStateChangedDelegate.Equals(value) == true)))
                             {
                                 // The loop returns right after RemoveAt, so index shifting in the
                                 // list never affects it.
@@ -219,7 +219,7 @@ namespace Deviare
                         {
                             Deviare.DHookEvents_SinkHelper sinkHelper = ((Deviare.DHookEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnFunctionCalledDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnFunctionCalledDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnFunctionCalledDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -272,7 +272,7 @@ namespace Deviare
                         {
                             Deviare.DHookEvents_SinkHelper sinkHelper = ((Deviare.DHookEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnRemoveDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnRemoveDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnRemoveDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -400,7 +400,7 @@ namespace Deviare
                         0,
                         25});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_ConnectionPoint = pCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
@@ -441,7 +441,7 @@ namespace Deviare
                             // Only the first helper whose delegate equals value is disconnected
                             // per call.
                             if (((sinkHelper.m_OnStateChangedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnStateChangedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnStateChangedDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -494,7 +494,7 @@ namespace Deviare
                         {
                             Deviare.DHooksEvents_SinkHelper sinkHelper = ((Deviare.DHooksEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnFunctionCalledDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnFunctionCalledDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnFunctionCalledDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -546,7 +546,7 @@ namespace Deviare
                         {
                             Deviare.DHooksEvents_SinkHelper sinkHelper = ((Deviare.DHooksEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnRemoveDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnRemoveDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnRemoveDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -674,7 +674,7 @@ namespace Deviare
                         0,
                         13});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_ConnectionPoint = pCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -717,7 +717,7 @@ namespace Deviare
                             // Matches by Delegate.Equals, and only the first match is removed per
                             // call.
                             if (((sinkHelper.m_OnObjectStartedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnObjectStartedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnObjectStartedDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -771,7 +771,7 @@ namespace Deviare
                         {
                             Deviare.DObjLoaderEvents_SinkHelper sinkHelper = ((Deviare.DObjLoaderEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnObjectErrorDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnObjectErrorDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnObjectErrorDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -823,7 +823,7 @@ namespace Deviare
                         {
                             Deviare.DObjLoaderEvents_SinkHelper sinkHelper = ((Deviare.DObjLoaderEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnObjectTerminatedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnObjectTerminatedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnObjectTerminatedDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -953,7 +953,7 @@ namespace Deviare
                         0,
                         27});
             this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pCP));
+            this.m_ConnectionPoint = pCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -996,7 +996,7 @@ namespace Deviare
                             // Matches by Delegate.Equals, and only the first match is removed per
                             // call.
                             if (((sinkHelper.m_OnProcessStartedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnProcessStartedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnProcessStartedDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -1050,7 +1050,7 @@ namespace Deviare
                         {
                             Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = ((Deviare.DComputerProcessesEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnProcessTerminatedDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnProcessTerminatedDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnProcessTerminatedDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
@@ -1102,7 +1102,7 @@ namespace Deviare
                         {
                             Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = ((Deviare.DComputerProcessesEvents_SinkHelper)(this.m_aEventSinkHelpers[i]));
                             if (((sinkHelper.m_OnProcessMonitorMatchDelegate != null) 
-                                        && (((System.Delegate)(sinkHelper.m_OnProcessMonitorMatchDelegate)).Equals(((System.Delegate)(value))) == true)))
+                                        && (sinkHelper.m_OnProcessMonitorMatchDelegate.Equals(value) == true)))
                             {
                                 this.m_aEventSinkHelpers.RemoveAt(i);
                                 this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
