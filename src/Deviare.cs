@@ -90,7 +90,6 @@ namespace Deviare
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
             // The IID of the outgoing event interface as raw bytes. It must match the interface
             // that DHookEvents_SinkHelper implements.
             System.Guid g = new System.Guid(new byte[] {
@@ -110,8 +109,7 @@ namespace Deviare
                         0,
                         0,
                         23});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = pCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
@@ -130,11 +128,9 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHookEvents_SinkHelper sinkHelper = new Deviare.DHookEvents_SinkHelper();
-                    int cookie = 0;
                     // If Advise throws, the helper never reaches the list, so there is nothing to
                     // undo. The delegate is set only after Advise returns.
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnStateChangedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -200,9 +196,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHookEvents_SinkHelper sinkHelper = new Deviare.DHookEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnFunctionCalledDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -253,9 +247,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHookEvents_SinkHelper sinkHelper = new Deviare.DHookEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnRemoveDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -379,7 +371,6 @@ namespace Deviare
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
             // These bytes differ from the DHookEvents provider's only in the last byte. Each
             // provider must keep the IID of its own sink interface.
             System.Guid g = new System.Guid(new byte[] {
@@ -399,8 +390,7 @@ namespace Deviare
                         0,
                         0,
                         25});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = pCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
@@ -418,9 +408,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHooksEvents_SinkHelper sinkHelper = new Deviare.DHooksEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnStateChangedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -475,9 +463,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHooksEvents_SinkHelper sinkHelper = new Deviare.DHooksEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnFunctionCalledDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -527,9 +513,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DHooksEvents_SinkHelper sinkHelper = new Deviare.DHooksEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnRemoveDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -653,7 +637,6 @@ namespace Deviare
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
             // Must be the IID of the interface that DObjLoaderEvents_SinkHelper implements. It
             // differs from the other providers' only in the last byte.
             System.Guid g = new System.Guid(new byte[] {
@@ -673,8 +656,7 @@ namespace Deviare
                         0,
                         0,
                         13});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = pCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -693,9 +675,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DObjLoaderEvents_SinkHelper sinkHelper = new Deviare.DObjLoaderEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnObjectStartedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -752,9 +732,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DObjLoaderEvents_SinkHelper sinkHelper = new Deviare.DObjLoaderEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnObjectErrorDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -804,9 +782,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DObjLoaderEvents_SinkHelper sinkHelper = new Deviare.DObjLoaderEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnObjectTerminatedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -932,7 +908,6 @@ namespace Deviare
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
             // Must be the IID of the interface that DComputerProcessesEvents_SinkHelper
             // implements. It differs from the other providers' only in the last byte.
             System.Guid g = new System.Guid(new byte[] {
@@ -952,8 +927,7 @@ namespace Deviare
                         0,
                         0,
                         27});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            this.m_ConnectionPoint = pCP;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref g, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -972,9 +946,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnProcessStartedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -1031,9 +1003,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnProcessTerminatedDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
@@ -1083,9 +1053,7 @@ namespace Deviare
                         this.Init();
                     }
                     Deviare.DComputerProcessesEvents_SinkHelper sinkHelper = new Deviare.DComputerProcessesEvents_SinkHelper();
-                    int cookie = 0;
-                    this.m_ConnectionPoint.Advise(sinkHelper, out cookie);
-                    sinkHelper.m_dwCookie = cookie;
+                    this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
                     sinkHelper.m_OnProcessMonitorMatchDelegate = value;
                     this.m_aEventSinkHelpers.Add(sinkHelper);
                 }
