@@ -24,7 +24,7 @@ namespace Deviare
         /// </summary>
         public int m_dwCookie;
         
-        #region IDHookEvents Members
+        #region DHookEvents Members
 
         public void OnStateChanged(DeviareTools.IProcess proc, DeviareCommonLib.HookState newState, DeviareCommonLib.HookState oldState)
         {
@@ -323,7 +323,7 @@ namespace Deviare
         /// </summary>
         public int m_dwCookie;
 
-        #region IDHooksEvents Members
+        #region DHooksEvents Members
 
         public void OnStateChanged(Deviare.Hook hook, DeviareTools.IProcess proc, DeviareCommonLib.HookState newState, DeviareCommonLib.HookState oldState)
         {
@@ -588,7 +588,7 @@ namespace Deviare
         /// </summary>
         public int m_dwCookie;
 
-        #region IDObjLoaderEvents Members
+        #region DObjLoaderEvents Members
 
         public void OnObjectStarted(int returnObjID)
         {
@@ -857,7 +857,7 @@ namespace Deviare
         /// </summary>
         public int m_dwCookie;
 
-        #region IDComputerProcessesEvents Members
+        #region DComputerProcessesEvents Members
         public void OnProcessStarted(DeviareCommonLib.ReportMethod type, DeviareTools.IProcess proc)
         {
             if (m_OnProcessStartedDelegate != null)
